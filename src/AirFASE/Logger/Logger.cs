@@ -7,21 +7,6 @@ using System.Threading;
 
 namespace AirFASE.Logger
 {
-	public enum LoggerOptions
-	{
-		NONE			=	0x00,
-		NO_TEXTLOG		=	0x01,
-		NO_EVENTLOG		=	0x02,
-		NO_PREFIX		=	0x04,
-		NO_DATE_TIME	=	0x08,
-		EL_INFO			=	NONE, 
-		EL_WARN			=	0x10,
-		EL_ERROR		=	0x20,
-		EL_FATAL		=	0x40,
-		EL_THREADID		=	0x80,
-		EL_STRIPNEWLINE =	0x100
-	}
-
 	internal class Logger
 	{
 		private string		m_strLogFileName;

@@ -9,6 +9,8 @@ namespace AirFASE.Logger
     [Flags]
     internal enum LoggerOptions : int
     {
+        NONE                    = 0x0000,
+
         // Event types
         EL_INFO                 = 0x0000,  
         EL_WARN                 = 0x0008,       // 8 decimal
