@@ -134,6 +134,12 @@ namespace RegistryAccess.Tests
 			ex = Assert.Throws<Exception>(() => DbList.ReadFromRegistry(false));
 			Assert.Contains("SYSTEM_PWD", ex.Message);
 			Assert.Null(Assert.Single(DbList.ReadFromRegistry(true)).Password);
+
+			// Missing DSN...
+			WriteList("FlightData");
+			m_regValues.DeleteLocalMachineValue(DatabasesKey + @"\1", "SYSTEM_DSN", true);
+			Assert.Throws<Exception>(() => DbList.ReadFromRegistry(false));
+			Assert.Empty(DbList.ReadFromRegistry(true));
 		}
 
 		[Fact]
@@ -161,6 +167,9 @@ namespace RegistryAccess.Tests
 			m_regValues.DeleteLocalMachineKey(DatabasesKey);
 			Assert.False(DbList.GetLogonDatabaseList(out arrDatabases));
 			Assert.Null(arrDatabases);
+
+			// ...and still false, not logged, without USER_DATA_DIR
+			TestStore.WithoutUserDataDir(() => Assert.False(DbList.GetLogonDatabaseList(out arrDatabases)));
 		}
 	}
 }

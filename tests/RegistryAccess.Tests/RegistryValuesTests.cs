@@ -120,6 +120,14 @@ namespace RegistryAccess.Tests
 				Regex.Escape(strKey.Substring(9)) + @"""\) : .+\r?\n\d\d-\w+-\d{4} \d\d:\d\d:\d\d>W: +at .+\r?\n( {24} *at .+\r?\n)*? {24} *at .+DeleteLocalMachineKey",
 				RegexOptions.Multiline);
 			Assert.True(match.Success, strLog);
+
+			// Without USER_DATA_DIR the failure is still reported, though not logged...
+			TestStore.WithoutUserDataDir(() =>
+			{
+				RegistryValues regValues = new RegistryValues();
+				Assert.False(regValues.DeleteLocalMachineKey(strKey));
+				Assert.NotEqual(string.Empty, regValues.ExMessage);
+			});
 		}
 
 		[Fact]

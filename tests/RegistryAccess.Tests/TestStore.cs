@@ -46,6 +46,23 @@ namespace RegistryAccess.Tests
 			return @"SOFTWARE\RegistryAccessTests-" + Guid.NewGuid().ToString("N");
 		}
 
+		/// <summary>
+		/// Runs the action with the product's USER_DATA_DIR removed, then sets it again.
+		/// </summary>
+		public static void WithoutUserDataDir(Action action)
+		{
+			RegistryValues regValues = new RegistryValues();
+			regValues.DeleteLocalMachineValue(ProductKey, "USER_DATA_DIR", true);
+			try
+			{
+				action();
+			}
+			finally
+			{
+				regValues.SetLocalMachineValue("USER_DATA_DIR", Folder);
+			}
+		}
+
 		public void Dispose()
 		{
 			Directory.Delete(Folder, true);

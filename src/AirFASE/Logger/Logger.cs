@@ -84,6 +84,11 @@ namespace AirFASE.Logger
 			char cErrorChar;
 			string strText = string.Format( strFmt, arrArgs );
 
+			if ( 0 == (enOptions & LoggerOptions.NO_TRACELOG) )
+			{
+				System.Diagnostics.Trace.WriteLine( strText );
+			}
+
 			if ( 0 == (enOptions & LoggerOptions.NO_TEXTLOG) )
 			{
 				if ( strText.Length > 0 && (0 == (enOptions & LoggerOptions.NO_PREFIX)) )

@@ -182,7 +182,7 @@ namespace AirFASE.RegistryAccess
                             // DSN...
                             string strDSN = rkeyDb.GetValue(REGKEY_DB_DSN) as string;
                             // With IgnoreErrors true a missing DSN, user or password passes
-                            // through as null; a null DSN is then handed to the ODBC lookup.
+                            // through as null; a null DSN then fails the ODBC lookup and is skipped.
                             if (strDSN == null && !IgnoreErrors)
                                 ThrowMissingValueException(strRkeyDb, REGKEY_DB_DSN);
 
@@ -394,13 +394,14 @@ namespace AirFASE.RegistryAccess
 
         /// <summary>
         /// Builds a logger per call; the log goes to LogFiles under the directory named by the
-        /// USER_DATA_DIR machine value. A missing value there makes Path.Combine throw instead of
-        /// logging.
+        /// USER_DATA_DIR machine value. With no value there, nothing is logged.
         /// </summary>
         private static void LogError(string strMethod, string strMessage)
         {
             RegistryValues rvals = new RegistryValues();
             string strUserDataDir = rvals.GetLocalMachineValue("USER_DATA_DIR");
+            if (strUserDataDir == null)
+                return;
 
             string strLogDir = Path.Combine(strUserDataDir, "LogFiles");
             AirFASE.Logger.Logger logger = new AirFASE.Logger.Logger(strLogDir, "RegistryAccess.log");

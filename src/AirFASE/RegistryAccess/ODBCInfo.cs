@@ -28,7 +28,8 @@ namespace AirFASE.RegistryAccess
 			out string strDatabase, out string strServer)
 		{
 			RegistryValues regVal = new RegistryValues();
-			RegistryKey regKey = regVal.OpenLocalMachineKeyRead(REGKEY_ODBC_BASE + strDSN);
+			// An empty DSN would open the ODBC.INI key itself, which is no DSN
+			RegistryKey regKey = String.IsNullOrEmpty(strDSN) ? null : regVal.OpenLocalMachineKeyRead(REGKEY_ODBC_BASE + strDSN);
 			if ( regKey == null )
 			{
 				strDescription = null;

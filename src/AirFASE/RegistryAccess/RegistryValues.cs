@@ -689,15 +689,21 @@ namespace AirFASE.RegistryAccess
 			string strRegKey = GetHKLMx64Key(strKeyName);
 			try
 			{
-				RegistryKey regProductInfo = Registry.LocalMachine.CreateSubKey(strRegKey);
+				RegistryKey regProductInfo = Registry.LocalMachine.OpenSubKey(strRegKey, true /* write access */);
 
 				if (regProductInfo == null)
 				{
 					return false;
 				}
 
-				regProductInfo.DeleteValue(strItemName, bThrowOnMissingValue);
-				regProductInfo.Close();
+				try
+				{
+					regProductInfo.DeleteValue(strItemName, bThrowOnMissingValue);
+				}
+				finally
+				{
+					regProductInfo.Close();
+				}
 				return true;
 			}
 			catch (Exception ex)
@@ -733,7 +739,7 @@ namespace AirFASE.RegistryAccess
 			// redirected
 			if ((nValue >= 0) && (-1 == strKeyName.IndexOf(@"Wow6432Node")))
 			{
-				strResult = strKeyName.Insert(nValue + 9, @"Wow6432Node\");
+				strResult = strKeyName.Insert(nValue + 8, @"\Wow6432Node");
 			}
 
 			return strResult;
@@ -754,7 +760,11 @@ namespace AirFASE.RegistryAccess
 
 			if (m_oLogger == null)
 			{
-				string strLogFilePath = Path.Combine(GetLocalMachineValue("USER_DATA_DIR"), "LogFiles");
+				// Without USER_DATA_DIR there is no log folder, so nothing is logged
+				string strUserDataDir = GetLocalMachineValue("USER_DATA_DIR");
+				if (strUserDataDir == null)
+					return;
+				string strLogFilePath = Path.Combine(strUserDataDir, "LogFiles");
 				m_oLogger = new Logger.Logger(strLogFilePath, "RegistryAccess.log");
 			}
 
