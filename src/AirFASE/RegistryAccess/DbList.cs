@@ -51,7 +51,7 @@ namespace AirFASE.RegistryAccess
             RegistryValues rvals = new RegistryValues();
 
             // Open registry key (local machine)...
-            string strRkey = REGKEY_AIRFASE_PRODUCT + @"\Databases";
+            string strRkey = REGKEY_AIRFASE_PRODUCT + REGKEY_DATABASES;
             using (RegistryKey rkey = rvals.OpenLocalMachineKeyRead(strRkey))
             {
                 if (rkey == null)
@@ -100,10 +100,10 @@ namespace AirFASE.RegistryAccess
                             }
 
                             // Get ODBC Data Source information (nothing to return here)...
-                            string strName, strDesc, strServer, strDriver;
+                            string strDescription, strUserName, strDatabase, strServer;
                             // Called only to check that the DSN exists in the ODBC setup; the
                             // returned details are discarded.
-                            if (!ODBCInfo.GetDSNInfo(strDSN, out strName, out strDesc, out strServer, out strDriver))
+                            if (!ODBCInfo.GetDSNInfo(strDSN, out strDescription, out strUserName, out strDatabase, out strServer))
                             {
                                 LogODBCLoadError("GetLogonDatabaseList", strSubKey, strDSN);
                                 bRetVal = false;
@@ -141,7 +141,7 @@ namespace AirFASE.RegistryAccess
             RegistryValues rvals = new RegistryValues();
 
             // Open registry key (local machine)...
-            string strRkey = REGKEY_AIRFASE_PRODUCT + @"\Databases";
+            string strRkey = REGKEY_AIRFASE_PRODUCT + REGKEY_DATABASES;
             using (RegistryKey rkey = rvals.OpenLocalMachineKeyRead(strRkey))
             {
                 if (rkey == null)
@@ -192,8 +192,8 @@ namespace AirFASE.RegistryAccess
                                 ThrowMissingValueException(strRkeyDb, REGKEY_DB_USER);
 
                             // Password...
-                            byte[] lstPassword = rkeyDb.GetValue(REGKEY_DB_PWD) as byte[];
-                            if (lstPassword == null && !IgnoreErrors)
+                            byte[] arrPassword = rkeyDb.GetValue(REGKEY_DB_PWD) as byte[];
+                            if (arrPassword == null && !IgnoreErrors)
                                 ThrowMissingValueException(strRkeyDb, REGKEY_DB_PWD);
 
                             // System type...
@@ -205,12 +205,12 @@ namespace AirFASE.RegistryAccess
 
                             // Decrypt password...
                             string strPassword = null;
-                            if (lstPassword != null)
+                            if (arrPassword != null)
                             {
                                 // A failed decryption is thrown only when errors are not ignored;
                                 // otherwise the item keeps whatever password came back, possibly
                                 // null.
-                                if (!Encryption.DecryptString(lstPassword, out strPassword) || strPassword == null)
+                                if (!Encryption.DecryptString(arrPassword, out strPassword) || strPassword == null)
                                 {
                                     if (!IgnoreErrors)
                                     {
@@ -224,15 +224,15 @@ namespace AirFASE.RegistryAccess
                             }
 
                             // Get ODBC Data Source information...
-                            string strName, strDesc, strServer, strDriver;
-                            if (!ODBCInfo.GetDSNInfo(strDSN, out strName, out strDesc, out strServer, out strDriver))
+                            string strDescription, strUserName, strDatabase, strServer;
+                            if (!ODBCInfo.GetDSNInfo(strDSN, out strDescription, out strUserName, out strDatabase, out strServer))
                             {
                                 LogODBCLoadError("ReadFromRegistry", strSubKey, strDSN);
                                 continue;
                             }
                             
                             // Create List item...
-                            DbListItem dbli = new DbListItem(nDb, strDSN, strUser, strPassword, strSysType, strDriver, strServer);
+                            DbListItem dbli = new DbListItem(nDb, strDSN, strUser, strPassword, strSysType, strServer, strDatabase);
 
                             // Done...
                             lstDbItems.Add(dbli);
@@ -276,7 +276,7 @@ namespace AirFASE.RegistryAccess
             RegistryValues rvals = new RegistryValues();
 
             // Delete [local machine] key for databases...
-            string strRkey = REGKEY_AIRFASE_PRODUCT + @"\Databases";
+            string strRkey = REGKEY_AIRFASE_PRODUCT + REGKEY_DATABASES;
             using (RegistryKey rkey = rvals.OpenLocalMachineKeyRead(strRkey))
             {
                 if (rkey != null)
@@ -321,16 +321,16 @@ namespace AirFASE.RegistryAccess
                     ThrowValueCreationException(strRkeyDb, REGKEY_DB_USER, nDbKey);
 
                 // Add encrypted password...
-                byte[] lstPassword = Encryption.EncryptString(dbLi.Password);
+                byte[] arrPassword = Encryption.EncryptString(dbLi.Password);
                 // A null result aborts the write; entries already written stay in the registry.
-                if (lstPassword == null)
+                if (arrPassword == null)
                 {
                     string strErr = String.Format(
                         "Could not encrypt password for {0} database number {1} (DSN={2}, User={3})",
                         AssemblyDetails.ProductName, nDbKey, dbLi.DSN, dbLi.UserName);
                     throw new Exception(strErr);
                 }
-                if (!rvals.SetLocalMachineValue(strRkeyDb, REGKEY_DB_PWD, lstPassword))
+                if (!rvals.SetLocalMachineValue(strRkeyDb, REGKEY_DB_PWD, arrPassword))
                     ThrowValueCreationException(strRkeyDb, REGKEY_DB_PWD, nDbKey);
 
                 // Add system type...
