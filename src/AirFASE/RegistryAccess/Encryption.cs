@@ -39,9 +39,9 @@ namespace AirFASE.RegistryAccess
 		static public byte[] EncryptString( string inStr )
 		{
 			int nArraySize = inStr.Length;
-			int nInStrSize = nArraySize + 1;
+			int nOutStrSize = nArraySize + 1;
 			int nPasswordLength = password.Length;
-			byte[] pbyOutStr = new byte[nInStrSize];
+			byte[] pbyOutStr = new byte[nOutStrSize];
 
 			byte byChecksum = 0;
 			for ( int idx = 0; idx < nArraySize; idx++ )
@@ -51,8 +51,8 @@ namespace AirFASE.RegistryAccess
 
 			for ( int idx = 0; idx < nArraySize; idx++ )
 			{
-				UInt32 inChar = (UInt32)inStr[idx];
-				UInt32 outChar = inChar + (UInt32)password[idx % nPasswordLength]
+				UInt32 inChar = inStr[idx];
+				UInt32 outChar = inChar + password[idx % nPasswordLength]
 					+ Alea( idx ) + byChecksum;
 
 				pbyOutStr[idx + 1] = (byte)(outChar & 0xFF);
@@ -78,8 +78,8 @@ namespace AirFASE.RegistryAccess
 
 			for ( int idx = 0; idx < nArraySize; idx++ )
 			{
-				UInt32 inChar = (UInt32)inStr[idx + 1];
-				UInt32 outChar = inChar - (UInt32)password[idx % nPasswordLength]
+				UInt32 inChar = inStr[idx + 1];
+				UInt32 outChar = inChar - password[idx % nPasswordLength]
 					- Alea( idx ) - byChecksumA;
 
 				byte byteOutChar = (byte)(outChar & 0xFF);
