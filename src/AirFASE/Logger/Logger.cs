@@ -50,16 +50,16 @@ namespace AirFASE.Logger
 			// Create default values
 			RegistryAccess.RegistryValues regValues = new RegistryAccess.RegistryValues();
 			string strRootRegPath = EvteFen.ProductInfo.AssemblyDetails.BaseRegistryKey;
-			string strFolder = strRootRegPath + "\\Logger";
-			string strLogEnabledVal = regValues.GetCurrentUserValue( strFolder, "LOGFILES_DIR" );
+			string strLoggerKey = strRootRegPath + "\\Logger";
+			string strLogFolder = regValues.GetCurrentUserValue( strLoggerKey, "LOGFILES_DIR" );
 
-			if ( string.IsNullOrEmpty(strLogEnabledVal) )
+			if ( string.IsNullOrEmpty(strLogFolder) )
 			{
-				strLogEnabledVal = Path.Combine(
+				strLogFolder = Path.Combine(
 					regValues.GetLocalMachineValue("USER_DATA_DIR"),
 					"LogFiles");
 			}
-			Initialise(strLogEnabledVal, strFileName);
+			Initialise(strLogFolder, strFileName);
 		}
 		private void Initialise( string strFolder, string strFileName )
 		{
