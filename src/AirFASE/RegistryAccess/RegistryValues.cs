@@ -731,15 +731,15 @@ namespace AirFASE.RegistryAccess
 
 			// Find the start of the term "software" - the redirection only works
 			// within the part of the key that begins with "software"
-			int nValue = strKeyName.IndexOf(@"software", StringComparison.InvariantCultureIgnoreCase);
+			int nSoftwareIdx = strKeyName.IndexOf(@"software", StringComparison.InvariantCultureIgnoreCase);
 			// Could be one of those cases where the registry value/key line doesn't
 			// have a "software" component e.g.::  HKCU\Control Panel\Desktop
 
 			// Where a "software" component exists, make sure it is not already
 			// redirected
-			if ((nValue >= 0) && (-1 == strKeyName.IndexOf(@"Wow6432Node")))
+			if ((nSoftwareIdx >= 0) && (-1 == strKeyName.IndexOf(@"Wow6432Node")))
 			{
-				strResult = strKeyName.Insert(nValue + 8, @"\Wow6432Node");
+				strResult = strKeyName.Insert(nSoftwareIdx + 8, @"\Wow6432Node");
 			}
 
 			return strResult;
